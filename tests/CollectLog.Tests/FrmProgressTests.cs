@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -83,6 +84,29 @@ namespace SC.Client.Tools.CollectLog.Tests
                 {
                     Assert.Contains("\"Version\"=\"1.2.3\"", reader.ReadToEnd());
                 }
+            }
+        }
+
+        [Fact]
+        public void CollectsDumpOfMbamProcess()
+        {
+            string mbam = Path.Combine(dest, "mbam");
+            File.Copy("/bin/sleep", mbam);
+            Process process = Process.Start(mbam, "60");
+            try
+            {
+                string name = "dump_test.zip";
+                Assert.Equal(DialogResult.OK, new FrmProgress(dest, true, name).ShowDialog());
+                using (ZipFile zip = ZipFile.Read(Path.Combine(dest, name)))
+                using (StreamReader reader = new StreamReader(zip["mbam.dmp"].OpenReader()))
+                {
+                    Assert.StartsWith("MDMP", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                process.Kill();
+                process.WaitForExit();
             }
         }
     }
