@@ -14,7 +14,7 @@ namespace SC.Common
     {
         private const int MiniDumpWithFullMemory = 0x00000002;
 
-        [DllImport("dbghelp.dll", SetLastError = true)]
+        [DllImport("dbghelp.dll")]
         private static extern bool MiniDumpWriteDump(IntPtr hProcess, uint processId, SafeHandle hFile, int dumpType, IntPtr exceptionParam, IntPtr userStreamParam, IntPtr callbackParam);
 
         /// <summary>
