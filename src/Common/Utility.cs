@@ -118,7 +118,7 @@ namespace SC.Common
         {
             int split = keyPath.IndexOf('\\');
             RegistryKey root;
-            switch (split < 0 ? keyPath : keyPath.Substring(0, split))
+            switch (keyPath.Substring(0, split))
             {
                 case "HKEY_CLASSES_ROOT": root = Registry.ClassesRoot; break;
                 case "HKEY_CURRENT_USER": root = Registry.CurrentUser; break;
@@ -126,7 +126,7 @@ namespace SC.Common
                 case "HKEY_CURRENT_CONFIG": root = Registry.CurrentConfig; break;
                 default: root = Registry.LocalMachine; break;
             }
-            using (RegistryKey key = split < 0 ? root : root.OpenSubKey(keyPath.Substring(split + 1)))
+            using (RegistryKey key = root.OpenSubKey(keyPath.Substring(split + 1)))
             {
                 if (key == null)
                 {
