@@ -88,6 +88,18 @@ namespace SC.Client.Tools.CollectLog.Tests
         }
 
         [Fact]
+        public void CollectsSccommLogsThatAreEmpty()
+        {
+            File.WriteAllText(Path.Combine(data, "sccomm/sccomm.log"), string.Empty);
+            string name = "empty_test.zip";
+            Assert.Equal(DialogResult.OK, new FrmProgress(dest, false, name).ShowDialog());
+            using (ZipFile zip = ZipFile.Read(Path.Combine(dest, name)))
+            {
+                Assert.Contains("sccomm/sccomm.log", zip.Entries.Select(e => e.FileName));
+            }
+        }
+
+        [Fact]
         public void CollectsDumpOfMbamProcess()
         {
             string mbam = Path.Combine(dest, "mbam");

@@ -153,8 +153,9 @@ namespace SC.Client.Tools.CollectLog
                 {
                     totalSize += Utility.GetFileLength(Path.Combine(sccommLogPath, sccommLogFileName[i]));
                 }
-                // The sccomm subfolder is created only when those logs hold some bytes.
-                if (totalSize > 0)
+                // The sccomm subfolder is created when at least one of those logs exists, even an
+                // empty one.
+                if (Array.Exists(sccommLogFileName, name => File.Exists(Path.Combine(sccommLogPath, name))))
                 {
                     if (!Directory.Exists(currentProcessTempDirName))
                     {
@@ -330,9 +331,21 @@ namespace SC.Client.Tools.CollectLog
             catch (ThreadAbortException) { }
             catch (Exception ex)
             {
-                MessageBox.Show(this, ex.Message, "Draberia' Managed Client", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                DialogResult = DialogResult.Cancel;
+                // The box and the result belong to the UI thread, so both are marshalled to it.
+                this.Invoke(new MethodInvoker(delegate
+                {
+                    MessageBox.Show(this, ex.Message, "Draberia' Managed Client", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    DialogResult = DialogResult.Cancel;
+                }));
             } 
+            finally
+            {
+                // On cancel or error the temp folder, which can hold a large dump, is removed too.
+                if (Directory.Exists(tempDir))
+                {
+                    Directory.Delete(tempDir, true);
+                }
+            }
         }
 
         void zip_SaveProgress(object sender, SaveProgressEventArgs e)
