@@ -19,7 +19,7 @@ namespace SC.Client.Tools.CollectLog
         // Log file names in sccomm folder.
         private string[] sccommLogFileName = { "sccomm.log", "sccomm.log.1", "sccomm.log.2", "sccomm.log.3", "sccomm.log.4" };
         // client folder named "Configuration
-        private const string configFileName = "Configuration";
+        private const string configDirName = "Configuration";
         // client log folder name
         private const string coreClientLog = "Logs";
 
@@ -30,7 +30,7 @@ namespace SC.Client.Tools.CollectLog
 
         // zip file name
         private string clientLogName = string.Empty;
-        private string zipFilePath = string.Empty;
+        private string zipFolderPath = string.Empty;
         private string tempDir = string.Empty;
 
         private bool isCollectDump = false;
@@ -49,7 +49,7 @@ namespace SC.Client.Tools.CollectLog
         public FrmProgress(string path, bool isCollectDumpFile, string clientLog)
         {
             InitializeComponent();
-            zipFilePath = path;
+            zipFolderPath = path;
             isCollectDump = isCollectDumpFile;
             clientLogName = clientLog;
         }
@@ -109,11 +109,11 @@ namespace SC.Client.Tools.CollectLog
                 long totalCopyedSize = 0;
                 long totalSize = 0;
 
-                string currentProcessTempDirName = string.Empty;
+                string sccommTempDir = string.Empty;
 
                 //Get tmp dir
                 string tmpDir = Path.GetTempPath();
-                string currentZipFilePath = Path.Combine(zipFilePath, clientLogName);
+                string currentZipFilePath = Path.Combine(zipFolderPath, clientLogName);
                 // Tries "ccltmp" names numbered 1 to 9998 under the temp path until one is free,
                 // so a leftover folder is never reused.
                 do
@@ -124,7 +124,7 @@ namespace SC.Client.Tools.CollectLog
                 while (Directory.Exists(tempDir));
 
                 Directory.CreateDirectory(tempDir);
-                currentProcessTempDirName = Path.Combine(tempDir, "sccomm");
+                sccommTempDir = Path.Combine(tempDir, "sccomm");
 
                 if (isCollectDump)
                 {
@@ -157,29 +157,29 @@ namespace SC.Client.Tools.CollectLog
                 // empty one.
                 if (Array.Exists(sccommLogFileName, name => File.Exists(Path.Combine(sccommLogPath, name))))
                 {
-                    if (!Directory.Exists(currentProcessTempDirName))
+                    if (!Directory.Exists(sccommTempDir))
                     {
-                        Directory.CreateDirectory(currentProcessTempDirName);
+                        Directory.CreateDirectory(sccommTempDir);
                     }
                 }
 
                 //clent log path.
                 string clientLogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Draberia\\Draberia' Anti-Malware");
-                string clientConfigPath = Path.Combine(clientLogPath, configFileName);
+                string clientConfigPath = Path.Combine(clientLogPath, configDirName);
                 string clientLogDetailPath = Path.Combine(clientLogPath, coreClientLog);
 
-                long cccltmpsize = Utility.GetDirectoryLength(clientConfigPath);
-                long cccllogsize = Utility.GetDirectoryLength(clientLogDetailPath);
+                long clientConfigSize = Utility.GetDirectoryLength(clientConfigPath);
+                long clientLogSize = Utility.GetDirectoryLength(clientLogDetailPath);
                 // The fixed 2048 keeps totalSize above zero, so the ratio below is always defined.
                 // For example, 1000 bytes of sccomm logs and empty folders give 0.1 + 0.8 * 1000 /
                 // 3048 ≈ 0.36.
-                long cclsize = 2048;
+                long baseSize = 2048;
 
-                totalSize = totalSize + cccltmpsize + cccllogsize + cclsize;
+                totalSize = totalSize + clientConfigSize + clientLogSize + baseSize;
 
                 for (int i = 0; i < sccommLogFileName.Length; i++)
                 {
-                    CopyFile(Path.Combine(sccommLogPath, sccommLogFileName[i]), currentProcessTempDirName, sccommLogFileName[i]);
+                    CopyFile(Path.Combine(sccommLogPath, sccommLogFileName[i]), sccommTempDir, sccommLogFileName[i]);
                     totalCopyedSize += Utility.GetFileLength(Path.Combine(sccommLogPath, sccommLogFileName[i]));
                     UpdateProcess(0.1 + 0.8 * totalCopyedSize / totalSize);
                 }
@@ -196,7 +196,7 @@ namespace SC.Client.Tools.CollectLog
                 }
                 // The folder size is counted whether or not the folder existed, so the bar still
                 // advances.
-                totalCopyedSize = totalCopyedSize + cccltmpsize;
+                totalCopyedSize = totalCopyedSize + clientConfigSize;
                 UpdateProcess(0.1 + 0.8 * totalCopyedSize / totalSize);
 
                 //move cliet log
@@ -209,14 +209,14 @@ namespace SC.Client.Tools.CollectLog
 
                     Utility.CopyDirectory(clientLogDetailPath, strNewDirPath);
                 }
-                totalCopyedSize = totalCopyedSize + cccllogsize;
+                totalCopyedSize = totalCopyedSize + clientLogSize;
                 UpdateProcess(0.1 + 0.8 * totalCopyedSize / totalSize);
 
                 //Copy the client registry.
 
                 //Export registry reg file.
-                string newDirPath = Path.Combine(tempDir,clientRegFileName);
-                Utility.ExportReg(newDirPath, @"HKEY_LOCAL_MACHINE\SOFTWARE\Draberia' Anti-Malware");
+                string regFilePath = Path.Combine(tempDir,clientRegFileName);
+                Utility.ExportReg(regFilePath, @"HKEY_LOCAL_MACHINE\SOFTWARE\Draberia' Anti-Malware");
 
                 UpdateProcess(0.99);
                 UpdateInfo(GlobalStrings.MoveMBAELogs);
@@ -224,16 +224,16 @@ namespace SC.Client.Tools.CollectLog
                 
                 //MBAE
                 //Path
-                string sourceFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Draberia\Draberia Anti-Exploit");
+                string mbaeLogSourcePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Draberia\Draberia Anti-Exploit");
 
-                string mbaeLogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Draberia Anti-Exploit");
+                string mbaeDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Draberia Anti-Exploit");
                 // MBAEFiles
                 string mbaeTmpDir = Path.Combine(tempDir, mbaeDirName);
                 //service
-                string mbaeSystemTmpDir = Path.Combine(sourceFilePath, MBAESystemLogName);
+                string mbaeSystemLogPath = Path.Combine(mbaeLogSourcePath, MBAESystemLogName);
                 //alert
-                string mbaeSecurityTmpDir = Path.Combine(sourceFilePath, MBAESecurityLogName);
-                string mbaeClientLogDetailPath = Path.Combine(sourceFilePath, coreClientLog);
+                string mbaeSecurityLogPath = Path.Combine(mbaeLogSourcePath, MBAESecurityLogName);
+                string mbaeClientLogDetailPath = Path.Combine(mbaeLogSourcePath, coreClientLog);
                 string mbaeTempLogDir = Path.Combine(tempDir, MBAELogs);
 
                 // Both MBAE folders are always created, so they appear in the zip even when empty.
@@ -245,27 +245,27 @@ namespace SC.Client.Tools.CollectLog
                 {
                     Directory.CreateDirectory(mbaeTempLogDir);
                 }
-                if (File.Exists(mbaeSystemTmpDir))
+                if (File.Exists(mbaeSystemLogPath))
                 {
-                    File.Copy(mbaeSystemTmpDir, Path.Combine(mbaeTempLogDir, MBAESystemLogName), true);
+                    File.Copy(mbaeSystemLogPath, Path.Combine(mbaeTempLogDir, MBAESystemLogName), true);
                 }
-                if (File.Exists(mbaeSecurityTmpDir))
+                if (File.Exists(mbaeSecurityLogPath))
                 {
-                    File.Copy(mbaeSecurityTmpDir, Path.Combine(mbaeTempLogDir, MBAESecurityLogName), true);
+                    File.Copy(mbaeSecurityLogPath, Path.Combine(mbaeTempLogDir, MBAESecurityLogName), true);
                 }
-                string mbaeUninstallTmpDir = GetMBAEPath();
+                string mbaeInstallPath = GetMBAEPath();
                 // An empty path means the registry key or value was absent, and the uninstall log
                 // is skipped.
-                if (!string.IsNullOrEmpty(mbaeUninstallTmpDir))
+                if (!string.IsNullOrEmpty(mbaeInstallPath))
                 {
-                    string mbaeUninstallTempFilePath = Path.Combine(mbaeUninstallTmpDir, MBAEUninstallLogName);
-                    if(File.Exists(mbaeUninstallTempFilePath))
+                    string mbaeUninstallLogPath = Path.Combine(mbaeInstallPath, MBAEUninstallLogName);
+                    if(File.Exists(mbaeUninstallLogPath))
                     {
-                         File.Copy(mbaeUninstallTempFilePath, Path.Combine(mbaeTempLogDir, MBAEUninstallLogName), true);
+                         File.Copy(mbaeUninstallLogPath, Path.Combine(mbaeTempLogDir, MBAEUninstallLogName), true);
                     }
                 }
 
-                string strMBAEPath = mbaeLogPath;
+                string strMBAEPath = mbaeDataPath;
                 if (Directory.Exists(strMBAEPath))
                 {
                     // The copy leaves out any top-level entry named Quarantine.
@@ -312,9 +312,9 @@ namespace SC.Client.Tools.CollectLog
                     zip.Save();
                 }
                 File.Move(tmpZipFile, currentZipFilePath);
-                if (Directory.Exists(currentProcessTempDirName))
+                if (Directory.Exists(sccommTempDir))
                 {
-                    Directory.Delete(currentProcessTempDirName, true);
+                    Directory.Delete(sccommTempDir, true);
                 }
                 // This also removes the sccomm subfolder, since it lies inside tempDir.
                 if (Directory.Exists(tempDir))
@@ -409,7 +409,7 @@ namespace SC.Client.Tools.CollectLog
         {
             // Checked before the worker starts so that no temp folder is created for a bad
             // destination.
-            if (!Directory.Exists(zipFilePath))
+            if (!Directory.Exists(zipFolderPath))
             {
                 MessageBox.Show(this, GlobalStrings.CouldNotFindPath_Message, "Draberia' Managed Client", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 DialogResult = DialogResult.Cancel;
