@@ -265,20 +265,19 @@ namespace SC.Client.Tools.CollectLog
                     }
                 }
 
-                string strMBAEPath = mbaeDataPath;
-                if (Directory.Exists(strMBAEPath))
+                if (Directory.Exists(mbaeDataPath))
                 {
                     // The copy leaves out any top-level entry named Quarantine.
-                    ArrayList arrList = collectMbaeFileName(strMBAEPath);
+                    ArrayList arrList = collectMbaeFileName(mbaeDataPath);
                     for (int i = 0; i < arrList.Count; i++)
                     {
-                        string filePath = Path.Combine(strMBAEPath, arrList[i].ToString());
+                        string filePath = Path.Combine(mbaeDataPath, arrList[i].ToString());
                         if (File.Exists(filePath))
                         {
                             CopyFile(filePath, mbaeTmpDir, arrList[i].ToString());
                             // MBAE files were not part of totalSize, so this ratio can pass 1.
                             // UpdateProcess clamps it.
-                            totalCopyedSize += Utility.GetFileLength(Path.Combine(strMBAEPath, arrList[i].ToString()));
+                            totalCopyedSize += Utility.GetFileLength(Path.Combine(mbaeDataPath, arrList[i].ToString()));
                             UpdateProcess(0.1 + 0.8 * totalCopyedSize / totalSize);
                         }
                         if (Directory.Exists(filePath))
@@ -386,8 +385,7 @@ namespace SC.Client.Tools.CollectLog
             string str = string.Empty;
             const string regKeyPath32 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Draberia Anti-Exploit";
             const string regKeyPath64 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Draberia Anti-Exploit";
-            string keyName = string.Empty;
-            keyName = Utility.Is32OS() ? regKeyPath32 : regKeyPath64;
+            string keyName = Utility.Is32OS() ? regKeyPath32 : regKeyPath64;
             object regValue = Microsoft.Win32.Registry.GetValue(keyName, "path", string.Empty);
             if (regValue != null)
             {
@@ -432,7 +430,7 @@ namespace SC.Client.Tools.CollectLog
             FileInfo[] fs = dir.GetFiles();
             foreach (FileInfo f in fs)
             {
-                if (string.Compare(f.Name.ToString(), "Quarantine", true) != 0)
+                if (string.Compare(f.Name, "Quarantine", true) != 0)
                 {
                     arrPath.Add(f.Name);
                 }
@@ -440,7 +438,7 @@ namespace SC.Client.Tools.CollectLog
             DirectoryInfo[] ds = dir.GetDirectories();
             foreach (DirectoryInfo d in ds)
             {
-                if (string.Compare(d.Name.ToString(), "Quarantine", true) != 0)
+                if (string.Compare(d.Name, "Quarantine", true) != 0)
                 {
                     arrPath.Add(d.Name);
                 }
